@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Http;
+
+namespace GALREVAN.UsersMng.ImportExportApis.Models;
+
+public class NavigationJsonImportRequestModel
+{
+    /// <summary>
+    /// Model validation rejects the request before the action runs when no file part is sent.
+    /// </summary>
+    [Required]
+    public IFormFile File { get; set; }
+}
