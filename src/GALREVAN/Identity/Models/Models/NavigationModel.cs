@@ -1,0 +1,9 @@
+namespace GALREVAN.Identity.Models.Models;
+
+public class NavigationModel : ItemModel
+{
+}
+
+public class NavigationQueryModel : ItemQueryModel
+{
+}

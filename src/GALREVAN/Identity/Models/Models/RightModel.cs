@@ -1,0 +1,9 @@
+namespace GALREVAN.Identity.Models.Models;
+
+public class RightModel : ItemModel
+{
+}
+
+public class RightQueryModel : ItemQueryModel
+{
+}
