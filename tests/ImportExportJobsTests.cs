@@ -1,8 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
+using Hangfire;
+using Hangfire.States;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Xunit;
 using GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Framework.Hangfire;
@@ -56,6 +59,26 @@ public class ImportExportJobsTests : IClassFixture<WebApplicationFactory<Program
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         var forced = await Job(await client.PostAsJsonAsync($"{route}/export-json?force=true", new { Keyword = "" }));
         Assert.NotNull(forced.JobId);
+    }
+
+    [Theory]
+    [InlineData("v1.0/navigations", typeof(INavigationImportExportService), "navigations")]
+    [InlineData("api/v1.0/roles", typeof(IRoleImportExportService), "roles")]
+    [InlineData("v1.0/rights", typeof(IRightImportExportService), "rights")]
+    public async Task ExportStatus_NamesTheFileOfAnExportQueuedOnAnEarlierDay(string route, Type service, string objectName)
+    {
+        // Queued as export-json queued it on 1 January 2000; the status check runs today.
+        var appId = Guid.NewGuid();
+        var method = service.GetMethods().Single(candidate => candidate.Name.StartsWith("ExportJson"));
+        var folder = Path.Combine(_factory.Services.GetRequiredService<IHostEnvironment>().ContentRootPath,
+            "Files", appId.ToString(), method.Name);
+        var fileName = $"{objectName}_20000101.json";
+        var query = Activator.CreateInstance(method.GetParameters()[3].ParameterType);
+        var jobId = _factory.Services.GetRequiredService<IBackgroundJobClient>()
+            .Create(new Hangfire.Common.Job(service, method, appId, folder, fileName, query), new EnqueuedState());
+
+        var status = await WaitUntilSucceeded(Client(appId), $"{route}/jobs/export/{jobId}");
+        Assert.Equal(Path.Combine(folder, fileName), status.FilePath);
     }
 
     [Fact]

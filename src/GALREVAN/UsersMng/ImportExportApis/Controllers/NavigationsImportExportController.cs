@@ -73,7 +73,7 @@ public class NavigationsImportExportController : JobBaseController
             var appId = applicationId.GetValueOrDefault(user.ApplicationId);
 
             // Local date, so the name changes at local midnight, e.g. "navigations_20240131.json";
-            // the status endpoint rebuilds this same name.
+            // the status endpoint reads this same name back from the queued job.
             var date = DateTime.Now.ToString("yyyyMMdd");
             var fileName = $"{ObjectName}_{date}.json";
             // The force flag goes through to BuildJobResponseExport, which decides what happens
@@ -101,10 +101,10 @@ public class NavigationsImportExportController : JobBaseController
             // name.
             if (actionName == "export")
             {
-                // The date is recomputed at query time, so a status check made the day after the
-                // export names a different file than the job wrote.
-                var date = DateTime.Now.ToString("yyyyMMdd");
-                fileName = $"{ObjectName}_{date}.json";
+                // The name the export job was queued with, its fileName argument, so a check made
+                // on a later day still names the file the job wrote.
+                using var connection = JobStorage.Current.GetConnection();
+                fileName = connection.GetJobData(id)?.Job.Args.ElementAtOrDefault(2) as string;
             }
 
             return BuildJobResponse(appId, id, fileName);

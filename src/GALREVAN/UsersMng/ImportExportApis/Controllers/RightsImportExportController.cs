@@ -69,8 +69,8 @@ public class RightsImportExportController : JobBaseController
         {
             var appId = applicationId.GetValueOrDefault(user.ApplicationId);
 
-            // Local date in yyyyMMdd, e.g. "rights_20240131.json"; it must match the name
-            // GetIndexerJobInfo rebuilds.
+            // Local date in yyyyMMdd, e.g. "rights_20240131.json"; GetIndexerJobInfo reads this
+            // name back from the queued job.
             var date = DateTime.Now.ToString("yyyyMMdd");
             var fileName = $"{ObjectName}_{date}.json";
             // force is passed through to control handling of an existing export file with the same
@@ -97,10 +97,10 @@ public class RightsImportExportController : JobBaseController
             // Any action other than "export" leaves the file name empty.
             if (actionName == "export")
             {
-                // Rebuilt from today's date, so after midnight this no longer names the file an
-                // earlier export produced.
-                var date = DateTime.Now.ToString("yyyyMMdd");
-                fileName = $"{ObjectName}_{date}.json";
+                // The name the export job was queued with, its fileName argument, so a check made
+                // on a later day still names the file the job wrote.
+                using var connection = JobStorage.Current.GetConnection();
+                fileName = connection.GetJobData(id)?.Job.Args.ElementAtOrDefault(2) as string;
             }
 
             return BuildJobResponse(appId, id, fileName);

@@ -65,8 +65,8 @@ public class RolesImportExportController : JobBaseController
         {
             var appId = applicationId.GetValueOrDefault(user.ApplicationId);
 
-            // Local date, e.g. "roles_20240131.json"; must stay in step with the name
-            // GetIndexerJobInfo rebuilds.
+            // Local date, e.g. "roles_20240131.json"; GetIndexerJobInfo reads this name back
+            // from the queued job.
             var date = DateTime.Now.ToString("yyyyMMdd");
             var fileName = $"{ObjectName}_{date}.json";
             var response = BuildJobResponseExport(appId, "ExportJsonRoles", fileName, force);
@@ -91,9 +91,10 @@ public class RolesImportExportController : JobBaseController
             // Only "export" produces a file name; other values give an empty one.
             if (actionName == "export")
             {
-                // Recomputed from today, so a check made on a later day names a different file.
-                var date = DateTime.Now.ToString("yyyyMMdd");
-                fileName = $"{ObjectName}_{date}.json";
+                // The name the export job was queued with, its fileName argument, so a check made
+                // on a later day still names the file the job wrote.
+                using var connection = JobStorage.Current.GetConnection();
+                fileName = connection.GetJobData(id)?.Job.Args.ElementAtOrDefault(2) as string;
             }
 
             return BuildJobResponse(appId, id, fileName);
