@@ -65,7 +65,7 @@ public class NavigationsImportExportController : JobBaseController
 
     [HttpPost("export-json")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> ExportLayoutJson([FromQuery] bool force, [FromBody] NavigationQueryModel queryModel
+    public async Task<IActionResult> ExportNavigationJson([FromQuery] bool force, [FromBody] NavigationQueryModel queryModel
     )
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
@@ -91,7 +91,7 @@ public class NavigationsImportExportController : JobBaseController
     
     [HttpGet("jobs/{actionName}/{id}")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> GetIndexerJobInfo(string actionName, string id)
+    public async Task<IActionResult> GetJobInfo(string actionName, string id)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
@@ -114,7 +114,7 @@ public class NavigationsImportExportController : JobBaseController
     
     [HttpPost("decrypt-json")]
     [ProducesResponseType(typeof(ResponseList<NavigationModel>), 200)]
-    public async Task<IActionResult> LayoutJson([FromForm] NavigationJsonImportRequestModel model)
+    public async Task<IActionResult> DecryptNavigationJson([FromForm] NavigationJsonImportRequestModel model)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {

@@ -38,7 +38,7 @@ public class RightsImportExportController : JobBaseController
 
     [HttpPost("import-json")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> ImportNavigationJson(
+    public async Task<IActionResult> ImportRightJson(
         [FromForm] RightJsonImportRequestModel model)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
@@ -62,14 +62,14 @@ public class RightsImportExportController : JobBaseController
 
     [HttpPost("export-json")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> ExportLayoutJson([FromQuery] bool force, [FromBody] RightQueryModel queryModel
+    public async Task<IActionResult> ExportRightJson([FromQuery] bool force, [FromBody] RightQueryModel queryModel
     )
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
             var appId = applicationId.GetValueOrDefault(user.ApplicationId);
 
-            // Local date in yyyyMMdd, e.g. "rights_20240131.json"; GetIndexerJobInfo reads this
+            // Local date in yyyyMMdd, e.g. "rights_20240131.json"; GetJobInfo reads this
             // name back from the queued job.
             var date = DateTime.Now.ToString("yyyyMMdd");
             var fileName = $"{ObjectName}_{date}.json";
@@ -88,7 +88,7 @@ public class RightsImportExportController : JobBaseController
     
     [HttpGet("jobs/{actionName}/{id}")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> GetIndexerJobInfo(string actionName, string id)
+    public async Task<IActionResult> GetJobInfo(string actionName, string id)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
@@ -110,7 +110,7 @@ public class RightsImportExportController : JobBaseController
     
     [HttpPost("decrypt-json")]
     [ProducesResponseType(typeof(ResponseList<RightModel>), 200)]
-    public async Task<IActionResult> LayoutJson([FromForm] RightJsonImportRequestModel model)
+    public async Task<IActionResult> DecryptRightJson([FromForm] RightJsonImportRequestModel model)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {

@@ -37,7 +37,7 @@ public class RolesImportExportController : JobBaseController
 
     [HttpPost("import-json")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> ImportNavigationJson(
+    public async Task<IActionResult> ImportRoleJson(
         [FromForm] RoleJsonImportRequestModel model)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
@@ -59,13 +59,13 @@ public class RolesImportExportController : JobBaseController
 
     [HttpPost("export-json")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> ExportLayoutJson([FromQuery] bool force, [FromBody] RoleQueryModel queryModel)
+    public async Task<IActionResult> ExportRoleJson([FromQuery] bool force, [FromBody] RoleQueryModel queryModel)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
             var appId = applicationId.GetValueOrDefault(user.ApplicationId);
 
-            // Local date, e.g. "roles_20240131.json"; GetIndexerJobInfo reads this name back
+            // Local date, e.g. "roles_20240131.json"; GetJobInfo reads this name back
             // from the queued job.
             var date = DateTime.Now.ToString("yyyyMMdd");
             var fileName = $"{ObjectName}_{date}.json";
@@ -82,7 +82,7 @@ public class RolesImportExportController : JobBaseController
     
     [HttpGet("jobs/{actionName}/{id}")]
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), 200)]
-    public async Task<IActionResult> GetIndexerJobInfo(string actionName, string id)
+    public async Task<IActionResult> GetJobInfo(string actionName, string id)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
@@ -104,7 +104,7 @@ public class RolesImportExportController : JobBaseController
     
     [HttpPost("decrypt-json")]
     [ProducesResponseType(typeof(ResponseList<RoleModel>), 200)]
-    public async Task<IActionResult> LayoutJson([FromForm] RoleJsonImportRequestModel model)
+    public async Task<IActionResult> DecryptRoleJson([FromForm] RoleJsonImportRequestModel model)
     {
         var result = await ExecuteFunction(async (user, applicationId) =>
         {
