@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Hosting;
